@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 
-using Agilent.CYVOTOR.ECR.Service;
 
 using System.Collections;
 

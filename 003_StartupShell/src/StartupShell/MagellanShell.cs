@@ -63,6 +63,7 @@ namespace StartupShell
         private int m_autoDuration;
         private bool m_showProgressBar;
         private bool m_showMainStatusText;
+        private SSItemCollection m_itemCollection;
         #endregion
 
         #region Properties
@@ -271,6 +272,15 @@ namespace StartupShell
             }
         }
 
+        public SSItemCollection Items
+        {
+            set
+            {
+                m_itemCollection = value;
+                InvalidateSplashScreenArea();
+            }
+        }
+
         public bool ShowMainStatusText
         {
             get
@@ -293,6 +303,7 @@ namespace StartupShell
             m_maxScrollLines = 20;
             m_mainStatusText = "";
             #endregion
+            splashScreen_Resize(this, EventArgs.Empty);
         }
 
         private void MagellanShell_Load(object sender, EventArgs e)
@@ -513,6 +524,21 @@ namespace StartupShell
                 /////////////////////////////////////////////
                 // Draw Main Status
                 g.DrawString(m_mainStatusText, m_fontMainStatusText, new SolidBrush(Color.White), m_mainStatusArea.X, m_mainStatusArea.Y);
+            }
+
+            if (m_itemCollection != null)
+            {
+                ////////////////////////
+                // Draw Items, one line each: mark or status, then description
+                int y = 40;
+                foreach (SSItem item in m_itemCollection)
+                {
+                    if (item.status == "OK") { g.DrawString(m_OK, m_fontWingDing, new SolidBrush(Color.Black), 2, y); }
+                    else if (item.status == "FAIL") { g.DrawString(m_FAIL, m_fontWingDing, new SolidBrush(Color.Black), 2, y); }
+                    else { g.DrawString(item.status, m_fontUrl, new SolidBrush(Color.Black), 2, y + 8); }
+                    g.DrawString(item.description, m_fontUrl, new SolidBrush(Color.Black), 40, y + 8);
+                    y += 32;
+                }
             }
 
             if (m_showScrollText)

@@ -152,6 +152,7 @@ namespace StartupShell
                                 
                                 if ((parts[3] != "")) item.description = parts[3];
                             }
+                            mS.Items = m_ItemCollection;
                         }
                         break;
 

@@ -95,7 +95,7 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
 			panel2.Visible = true;
 			infoText.Visible = false;
 
-			System.IO.File.Create("\\temp\\.fwinstall_proceed");
+			System.IO.File.Create("\\Temp\\.fwinstall_proceed");
 			this.installWorker1.RunWorkerAsync();
 
 		}
@@ -104,7 +104,7 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
 		// check packages exist in every second
 		void WaitingForMediaInsert_Tick(object sender, EventArgs e)
 		{
-			FileInfo package = Program.SearchForPackages(null);
+			FileInfo package = Program.SearchForPackages(installConfig);
 
 			if (package != null)
 			{
@@ -349,7 +349,7 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
 			packageFile.Text = packageFile.Text = "" + "["+installConfig.m_MediaName+"] "+selectedPackage.Name;
 
 			//record newly created installer name to file
-			StreamWriter SW = new StreamWriter(installConfig.m_LogDir+"\\ROOTPACKAGEINFO.TXT", true);
+			StreamWriter SW = new StreamWriter(installConfig.m_LogDir+"ROOTPACKAGEINFO.TXT", true);
 			try
 			{
 				SW.WriteLine(installerName+".xml");
