@@ -1107,6 +1107,7 @@ namespace Renvaren.Controls.SmartGrid
 				{
 					if (args.NewText != args.OldText) cl.Data = args.NewText;
 				}
+				m_bIsInEditMode = false; // hiding repaints at once under Mono: the paint must not show it again
 				EditingTextBox.Hide();
 				Focus();
 			}
@@ -1121,6 +1122,7 @@ namespace Renvaren.Controls.SmartGrid
 						OnAfterCustomEdit(args);
 						if (!args.Cancel)
 						{
+							m_bIsInEditMode = false; // hiding repaints at once under Mono: the paint must not show it again
 							c.Hide();
 							Focus();
 						}
