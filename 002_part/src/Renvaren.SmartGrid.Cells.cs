@@ -212,14 +212,17 @@ namespace Renvaren.Controls.SmartGrid
 			m_nFirstVisibleRowIndex = m_nLastVisibleRowIndex = -1;
 
 			if (m_grid.ColumnHeadersVisible) y = LayoutRow(-1, y);
-			for (int i = 0, docked = 0; i < rows.Count && docked < m_grid.DockedRows; ++i)
+			int i = 0;
+			for (int docked = 0; i < rows.Count && docked < m_grid.DockedRows; ++i)
 			{
 				if (rows[i].Height <= 0) continue;
 				y = LayoutRow(i, y);
 				m_nLastVisibleRowIndex = i;
 				++docked;
 			}
-			for (int i = m_grid.TopmostRowIndex; i >= 0 && i < rows.Count && y < height; ++i)
+			// from the topmost row; the grid counts it when scrolled, before that the rows follow the docked ones
+			if (m_grid.TopmostRowIndex >= 0) i = m_grid.TopmostRowIndex;
+			for (; i < rows.Count && y < height; ++i)
 			{
 				if (rows[i].Height <= 0) continue;
 				y = LayoutRow(i, y);

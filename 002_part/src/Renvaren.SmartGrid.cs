@@ -1205,7 +1205,7 @@ namespace Renvaren.Controls.SmartGrid
 				// if the row is not the current cell and there are more rows than just the docked, than show it
 				if (rowIndex < m_colCells.FirstVisibleRowIndex && Rows.GetVisibleRowsUpTo(rowIndex + 1) > DockedRows)
 				{
-					ScrollVPos = Rows.GetVisibleRowsUpTo(rowIndex);
+					ScrollVPos = Rows.GetVisibleRowsUpTo(rowIndex) - DockedRows;
 				}
 				else
 				{
