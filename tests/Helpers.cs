@@ -23,6 +23,7 @@ namespace Tests
 		{
 			Thread thread = new Thread(delegate()
 			{
+				Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException);	// a failure, not a dialog
 				SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 				foreach (Action action in s_work.GetConsumingEnumerable()) action();
 			});
