@@ -258,7 +258,7 @@ namespace Tests
 					container.Add(icons, "icons");
 					container.Add(grid, "grid");
 					grid.LoadXml("layout.xml");
-					Assert.Equal(1, icons.Images.Count);
+					Assert.Single(icons.Images);
 					container.Remove(grid);
 				}
 				Assert.True(grid.Styles["big"].Font.Bold);
