@@ -315,32 +315,34 @@ namespace Renvaren.Controls.SmartGrid
 		/// <summary>The laid-out cell at the client point, null when there is none.</summary>
 		public Cell GetCellAtPoint(int x, int y)
 		{
-			int xScrolled = m_grid.Columns.m_ColumnDistances[m_grid.DockedColumns];
 			foreach (Cell[] cells in m_rows)
 			{
 				if (y < cells[0].Y || y >= cells[0].Y + cells[0].Height) continue;
 				foreach (Cell cell in cells)
 				{
-					// scrolled columns are hidden behind the docked ones and the header column
-					if (cell.ColumnIndex >= m_grid.DockedColumns && x < xScrolled) continue;
-					if (x >= cell.X && x < cell.X + cell.Width) return cell;
+					if (!IsCovered(cell, x) && x >= cell.X && x < cell.X + cell.Width) return cell;
 				}
 				return null;
 			}
 			return null;
 		}
 
+		/// <summary>Is the cell's column at x hidden behind the docked columns and the header column?</summary>
+		private bool IsCovered(Cell cell, int x)
+		{
+			return cell.ColumnIndex >= m_grid.DockedColumns && x < m_grid.Columns.m_ColumnDistances[m_grid.DockedColumns];
+		}
+
 		/// <summary>Starts a resize when the point is on the border of a column header or a row header.</summary>
 		public bool BeginResize(int x, int y)
 		{
-			int xScrolled = m_grid.Columns.m_ColumnDistances[m_grid.DockedColumns];
 			m_bResizeColumn = m_bResizeRow = false;
 			foreach (Cell[] cells in m_rows)
 			{
 				foreach (Cell cell in cells)
 				{
 					if (cell.RowIndex == -1 && y < cell.Height && cell.Width > 0 && Math.Abs(cell.X + cell.Width - x) < ResizeMargin &&
-						(cell.ColumnIndex < m_grid.DockedColumns || x >= xScrolled))
+						!IsCovered(cell, x))
 					{
 						m_bResizeColumn = true;
 						m_nResizeIndex = cell.ColumnIndex;
