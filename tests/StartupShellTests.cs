@@ -152,7 +152,8 @@ namespace Tests
 			string ini = Path.GetDirectoryName(typeof(MagellanShell).Assembly.Location) + "\\StartupShell.txt";
 			string marker = Path.Combine(Dir, "fgexe-ran");
 			WriteImage("\\splash.png");
-			File.WriteAllLines(ini, new[] { "# a comment", "SPLASH \\splash.png", "FGEXE touch " + marker, "SLEEP 10", "SYSMEMDIV 30", "BOGUS line" });
+			File.WriteAllLines(ini, new[] { "# a comment", "SPLASH \\splash.png", "FGEXE touch " + marker, "SLEEP 10", "SYSMEMDIV 30",
+				"FGEXE_EXIT1 /bin/sh -c \"exit 0\"", "BOGUS line" });
 			try
 			{
 				StartShell();
@@ -163,6 +164,7 @@ namespace Tests
 				File.Delete(ini);
 			}
 
+			Assert.False(Closed(), "FGEXE_EXIT1 closed the shell on exit code 0");
 			Assert.Contains("Syntax Error\n ->BOGUS line", m_shell.ScrollingText);
 			Assert.True(m_shell.ShowScrollText);
 			Assert.True(File.Exists(marker));
@@ -170,6 +172,22 @@ namespace Tests
 			uint store = 0, ram = 0, pageSize = 0;
 			MagellanShell.GetSystemMemoryDivision(ref store, ref ram, ref pageSize);
 			Assert.Equal((store + ram) * 30 / 100, store);
+		}
+
+		[Fact]
+		public void IniFgexeExit1ClosesTheShellWhenItsCommandExitsWith1()
+		{
+			string ini = Path.GetDirectoryName(typeof(MagellanShell).Assembly.Location) + "\\StartupShell.txt";
+			File.WriteAllLines(ini, new[] { "FGEXE_EXIT1 /bin/sh -c \"sleep 1; exit 1\"" });	// runs while the screen is open
+			try
+			{
+				StartShell();
+				Assert.True(Closed(), "FGEXE_EXIT1 did not close the shell on exit code 1");
+			}
+			finally
+			{
+				File.Delete(ini);
+			}
 		}
 
 		[Fact]

@@ -29,6 +29,11 @@ namespace SmartGridExample
 			grid.Columns[0].CellEdit = CellEditType.TextBox;
 			grid.Columns[1].CellEdit = CellEditType.TextBox;
 			grid.Columns[2].CellEdit = CellEditType.CheckBox;
+			grid.TextBoxEdit += delegate(object sender, TextBoxEditEventArgs e)
+			{
+				int quantity;
+				if (e.Cell.ColumnIndex == 1 && !int.TryParse(e.NewText, out quantity)) e.Cancel = true;	// the cell keeps its number
+			};
 			grid.DataSource = table;
 
 			Form form = new Form();

@@ -435,6 +435,7 @@ namespace StartupShell
                 if (!bg)
                 {
                     p.WaitForExit();
+                    returnValue = p.ExitCode;
                 }
             }
             catch (Exception e)
