@@ -37,6 +37,22 @@ namespace Tests
 			WaitFor(() => (m_shell = (MagellanShell)Field(ProgramType, null, "mS")) != null && m_shell.IsHandleCreated && m_shell.Visible, "the splash screen");
 		}
 
+		/// <summary>Starts the shell with an INI file beside the program, which stays there until the check is done.</summary>
+		void StartShellWithIni(string[] lines, Action check)
+		{
+			string ini = Path.GetDirectoryName(typeof(MagellanShell).Assembly.Location) + "\\StartupShell.txt";
+			File.WriteAllLines(ini, lines);
+			try
+			{
+				StartShell();
+				check();
+			}
+			finally
+			{
+				File.Delete(ini);
+			}
+		}
+
 		/// <summary>Sends tag commands, one a line, as a client of the shell's TCP port.</summary>
 		void Send(params string[] lines)
 		{
@@ -149,20 +165,10 @@ namespace Tests
 		[Fact]
 		public void IniFileBesideTheProgramRunsItsLines()
 		{
-			string ini = Path.GetDirectoryName(typeof(MagellanShell).Assembly.Location) + "\\StartupShell.txt";
 			string marker = Path.Combine(Dir, "fgexe-ran");
 			WriteImage("\\splash.png");
-			File.WriteAllLines(ini, new[] { "# a comment", "SPLASH \\splash.png", "FGEXE touch " + marker, "SLEEP 10", "SYSMEMDIV 30",
-				"FGEXE_EXIT1 /bin/sh -c \"exit 0\"", "BOGUS line" });
-			try
-			{
-				StartShell();
-				WaitFor(() => m_shell.ScrollingText != null, "the syntax error");
-			}
-			finally
-			{
-				File.Delete(ini);
-			}
+			StartShellWithIni(new[] { "# a comment", "SPLASH \\splash.png", "FGEXE touch " + marker, "SLEEP 10", "SYSMEMDIV 30",
+				"FGEXE_EXIT1 /bin/sh -c \"exit 0\"", "BOGUS line" }, () => WaitFor(() => m_shell.ScrollingText != null, "the syntax error"));
 
 			Assert.False(Closed(), "FGEXE_EXIT1 closed the shell on exit code 0");
 			Assert.Contains("Syntax Error\n ->BOGUS line", m_shell.ScrollingText);
@@ -177,17 +183,8 @@ namespace Tests
 		[Fact]
 		public void IniFgexeExit1ClosesTheShellWhenItsCommandExitsWith1()
 		{
-			string ini = Path.GetDirectoryName(typeof(MagellanShell).Assembly.Location) + "\\StartupShell.txt";
-			File.WriteAllLines(ini, new[] { "FGEXE_EXIT1 /bin/sh -c \"sleep 1; exit 1\"" });	// runs while the screen is open
-			try
-			{
-				StartShell();
-				Assert.True(Closed(), "FGEXE_EXIT1 did not close the shell on exit code 1");
-			}
-			finally
-			{
-				File.Delete(ini);
-			}
+			StartShellWithIni(new[] { "FGEXE_EXIT1 /bin/sh -c \"sleep 1; exit 1\"" },	// runs while the screen is open
+				() => Assert.True(Closed(), "FGEXE_EXIT1 did not close the shell on exit code 1"));
 		}
 
 		[Fact]
