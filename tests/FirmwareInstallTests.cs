@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -98,7 +99,8 @@ namespace Tests
 		static Form WaitForForm()
 		{
 			Form form = null;
-			WaitFor(() => Application.OpenForms.Count > 0 && (form = Application.OpenForms[0]).IsHandleCreated && form.Visible, "the installer's window");
+			// Mono keeps a form closed while it loads among the open ones: the shown one is the installer's
+			WaitFor(() => (form = Application.OpenForms.Cast<Form>().LastOrDefault(f => !f.IsDisposed && f.IsHandleCreated && f.Visible)) != null, "the installer's window");
 			return form;
 		}
 
@@ -131,6 +133,7 @@ namespace Tests
 			Assert.Equal("2026-12-10", TextOf(form, "releaseDate"));
 			Assert.Contains("Second line", TextOf(form, "infoText"));
 			OnForm(form, () => Raise(form, "OnKeyUp", new KeyEventArgs(Keys.F1)));
+			OnForm(form, () => Raise(form, "OnKeyUp", new KeyEventArgs(Keys.F1)));	// while it installs: no second start
 			Assert.Equal(0, Finish());
 
 			Assert.Equal("alpha", File.ReadAllText(App + "a.txt"));
@@ -183,16 +186,19 @@ namespace Tests
 			Assert.Equal(0, Run("/S", "0", "v1.PKG"));
 
 			Process running = Process.Start(exe, "60");
+			Process second = Process.Start(exe, "60");	// all processes of that name end
 			try
 			{
 				WritePackage("v2.PKG", "Svc", E(App + "svc.bin", "two", "KillProcess " + name));
 				Assert.Equal(0, Run("/S", "0", "v2.PKG"));
 				Assert.True(running.WaitForExit(5000), "the process still runs");
+				Assert.True(second.WaitForExit(5000), "the second process still runs");
 				Assert.Equal("two", File.ReadAllText(App + "svc.bin"));
 			}
 			finally
 			{
 				if (!running.HasExited) running.Kill();
+				if (!second.HasExited) second.Kill();
 			}
 		}
 
@@ -266,10 +272,46 @@ namespace Tests
 			Form form = WaitForForm();
 			WaitForVisible(form, "progressPanel");	// the worker has started
 			OnForm(form, () => ((Button)form.Controls.Find("CancelExitButton", true)[0]).PerformClick());
+			WaitFor(() => TextOf(form, "WarnLabel").StartsWith("PLEASE REMOVE"), "the request to remove the package");
+			Assert.False(m_run.IsCompleted);
+			File.Delete("P.PKG");
 
 			Assert.Equal(-2, Finish());
 			Assert.False(File.Exists(App + "p.txt"));
 			Assert.False(File.Exists(Cancelled));
+		}
+
+		[Fact]
+		public void CancelAfterMediaInsertWaitsForRemovalWithoutInstallingAgain()
+		{
+			Start("/S", "-1");
+			Form form = WaitForForm();
+			Directory.CreateDirectory(MediaDir);
+			WritePackage(MediaDir + "/N9912A_A.PKG", "Late", E(App + "late.txt", "late"));
+			WaitForVisible(form, "progressPanel");
+			OnForm(form, () => ((Button)form.Controls.Find("CancelExitButton", true)[0]).PerformClick());
+			WaitFor(() => TextOf(form, "WarnLabel").StartsWith("PLEASE REMOVE"), "the request to remove the media");
+			Thread.Sleep(2500);	// ticks with the media still there
+			Assert.False(File.Exists(App + "late.txt"));
+			Directory.Delete(MediaDir, true);
+
+			Assert.Equal(-2, Finish());
+			Assert.False(File.Exists(App + "late.txt"));
+		}
+
+		[Fact]
+		public void PackageInsertedWhileWaitingWithStartModeZeroInstallsOnce()
+		{
+			FWInstallConfig config = new FWInstallConfig();
+			config.m_startMode = 0;
+			Directory.CreateDirectory(MediaDir);
+			WritePackage(MediaDir + "/N9912A_A.PKG", "Late", E(App + "late.txt", "late"));
+			PackageInstaller.worker = null;
+			m_run = Ui.Start(() => Application.Run(new FWInstallForm(config)));
+
+			Finish();
+			Assert.Equal(FWInstallConfig.ExitStates.SUCCESS, config.m_Exit);
+			Assert.Equal("late", File.ReadAllText(App + "late.txt"));
 		}
 
 		[Fact]
@@ -278,6 +320,7 @@ namespace Tests
 			Start("/S", "-1");
 			Form form = WaitForForm();
 			Assert.StartsWith("Please insert", TextOf(form, "WarnLabel"));
+			OnForm(form, () => Raise(form, "OnKeyUp", new KeyEventArgs(Keys.F1)));	// no package to start yet
 			Thread.Sleep(1500);	// a tick or so with no media
 			Directory.CreateDirectory(MediaDir);
 			WritePackage(MediaDir + "/N9912A_A.PKG", "Late", E(App + "late.txt", "late"));
@@ -316,11 +359,25 @@ namespace Tests
 			WritePackage("md5.PKG", "C", 0x05773298, 0x100, true, E(App + "c.txt", "c"));
 
 			PackageInstaller.worker = null;
-			PackageInstaller.PerformLoadHeaders(new ArrayList { "magic.PKG", "version.PKG", "md5.PKG" }, null);
+			Assert.Empty(PackageInstaller.PerformLoadHeaders(new ArrayList { "magic.PKG", "version.PKG", "md5.PKG" }, null));
 			string log = File.ReadAllText("\\Temp\\.installlog.txt");
 			Assert.Contains("ERROR: Bad header format of package filemagic.PKG", log);
 			Assert.Contains("ERROR: Package Version not supported version.PKG", log);
 			Assert.Contains("ERROR: Package header checksum failed md5.PKG", log);
+
+			Assert.Equal(0, Run("/S", "0", "md5.PKG"));	// nothing to install
+			Assert.True(File.Exists(Cancelled));
+			Assert.False(File.Exists(App + "c.txt"));
+		}
+
+		[Fact]
+		public void TruncatedPackageEndsWithTheFileNotRestored()
+		{
+			WritePackage("T.PKG", "T", E(App + "t.txt", "truncated"));
+			using (FileStream f = File.OpenWrite("T.PKG")) f.SetLength(f.Length - 3);
+
+			Assert.Equal(0, Run("/S", "0", "T.PKG"));
+			Assert.Contains("...Couldn't restore file: " + App + "t.txt", Log());
 		}
 
 		[Fact]

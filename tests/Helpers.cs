@@ -84,10 +84,12 @@ namespace Tests
 			}
 		}
 
-		/// <summary>Runs a UI action on the form's own thread.</summary>
+		/// <summary>Runs a UI action on the form's own thread; fails when that thread no longer answers.</summary>
 		protected static void OnForm(Form form, Action action)
 		{
-			form.Invoke((MethodInvoker)delegate { action(); });
+			IAsyncResult result = form.BeginInvoke((MethodInvoker)delegate { action(); });
+			Assert.True(result.AsyncWaitHandle.WaitOne(20000), "the window thread did not answer");
+			form.EndInvoke(result);
 		}
 
 		/// <summary>Raises a protected On... method of a control, as the window system would.</summary>

@@ -157,6 +157,12 @@ namespace Tests
 				Assert.Equal("Zed", grid.Cells[2, 0].Data);
 				Assert.Equal(6, grid.Rows.Count);
 				Assert.Equal("Fay", grid.Cells[5, 0].Data);
+
+				grid.ActivateCell(0, 2);
+				grid.Columns.Clear();
+				grid.Columns.Add(new Column(80, "Name", "Name"));	// fewer columns given again
+				Pump(grid);
+				Assert.Equal(-1, grid.ActiveColumnIndex);
 			});
 		}
 
@@ -228,6 +234,12 @@ namespace Tests
 					grid.Reload();
 					Assert.Equal(200, grid.Rows.Count);
 					Assert.Equal(2, grid.Columns.Count);
+
+					grid.ActivateCell(150, 1);
+					select.CommandText = "SELECT name, qty FROM parts WHERE qty < 10";
+					grid.Reload();
+					Assert.Equal(10, grid.Rows.Count);
+					Assert.Equal(-1, grid.ActiveRowIndex);	// the selection went with the cleared rows
 				});
 			}
 		}

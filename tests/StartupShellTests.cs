@@ -131,8 +131,30 @@ namespace Tests
 			Assert.Equal(40, m_shell.ProgressBarValue);
 			Assert.Equal("\n<HELLO=world/>", m_shell.ScrollingText);
 
+			Send("<PVER/>", "<PMSG=ON,Ready/>");	// a tag without its value, then the next line of the client
+			WaitFor(() => m_shell.MainStatusText == "Ready", "the line after the tag without value");
+			Assert.Equal("", m_shell.FirmwareVersion);
+
 			Send("<QUIT/>");
 			Assert.True(Closed(), "QUIT did not close the shell");
+		}
+
+		[Fact]
+		public void PortInUseIsSeenByTheListenersConstructor()
+		{
+			TcpListener busy = new TcpListener(Dns.GetHostEntry("localhost").AddressList[0], 0);	// where the shell listens
+			busy.Start();
+			try
+			{
+				// not on a thread of the pool, where it would end the program
+				Type type = typeof(MagellanShell).Assembly.GetType("StartupShell.AllStreamsTcpListener");
+				object listener = Activator.CreateInstance(type, ((IPEndPoint)busy.LocalEndpoint).Port);
+				Assert.Null(Field(type, listener, "m_TcpServer"));
+			}
+			finally
+			{
+				busy.Stop();
+			}
 		}
 
 		[Fact]

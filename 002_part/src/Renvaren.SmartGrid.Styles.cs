@@ -48,6 +48,8 @@ namespace Renvaren.Controls.SmartGrid
 
 		public void Add(Style style)
 		{
+			Style old = (Style)m_styles[style.Name];
+			if (old != null) old.Changed -= new EventHandler(OnStyleChanged);
 			m_styles[style.Name] = style;
 			style.Changed += new EventHandler(OnStyleChanged);
 			m_grid.UpdateLayout();

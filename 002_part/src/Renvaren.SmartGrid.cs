@@ -195,6 +195,8 @@ namespace Renvaren.Controls.SmartGrid
 				m_grTmp.Dispose();
 				m_grTmp = null;
 			}
+			imgChecked.Dispose();
+			imgUnchecked.Dispose();
 			base.Dispose(disposing);
 		}
 
@@ -788,7 +790,6 @@ namespace Renvaren.Controls.SmartGrid
 						{
 							LoadDataChunk(false);
 						}
-						catch { }
 						finally
 						{
 							CloseConnector();
@@ -2060,7 +2061,7 @@ namespace Renvaren.Controls.SmartGrid
 			if (m_bIsInit)
 				return;
 
-			if (change != ChangeType.Clear && index <= m_activeColumnIndex)
+			if (change == ChangeType.Clear || index <= m_activeColumnIndex)
 			{
 				if (change == ChangeType.Insert)
 					m_activeColumnIndex++;
@@ -2167,7 +2168,7 @@ namespace Renvaren.Controls.SmartGrid
 			if (m_bIsInit)
 				return;
 
-			if (change != ChangeType.Clear && index <= m_activeRowIndex)
+			if (change == ChangeType.Clear || index <= m_activeRowIndex)
 			{
 				if (change == ChangeType.Insert)
 					m_activeRowIndex++;
@@ -2827,8 +2828,11 @@ namespace Renvaren.Controls.SmartGrid
 
 			if (fwidth != 1.0f || fheight != 1.0f)
 			{
+				Image imgOldChecked = imgChecked, imgOldUnchecked = imgUnchecked;
 				imgChecked = ScaleImage(imgChecked, fwidth, fheight);
 				imgUnchecked = ScaleImage(imgUnchecked, fwidth, fheight);
+				imgOldChecked.Dispose();
+				imgOldUnchecked.Dispose();
 			}
 			base.ScaleControl(factor, specified);
 		}

@@ -267,9 +267,11 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
         System.Xml.Serialization.XmlSerializer serializer =
             new System.Xml.Serialization.XmlSerializer(typeof(PackageDescriptor));
 
-        FileStream fs = new FileStream(xmlFile, FileMode.Open, FileAccess.Read);
-        PackageDescriptor installedpackage = (PackageDescriptor)serializer.Deserialize(fs);
-        fs.Close();
+        PackageDescriptor installedpackage;
+        using (FileStream fs = new FileStream(xmlFile, FileMode.Open, FileAccess.Read))
+        {
+            installedpackage = (PackageDescriptor)serializer.Deserialize(fs);
+        }
 
         reportInfo("Remove all files from previous installation " + installedpackage.m_Name + " Version=" + installedpackage.m_ReleaseVersion+" Date=" + installedpackage.m_ReleaseDate);
 
@@ -301,9 +303,11 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
             System.Xml.Serialization.XmlSerializer serializer =
                 new System.Xml.Serialization.XmlSerializer(typeof(PackageDescriptor));
 
-            FileStream fs = new FileStream(curXML, FileMode.Open, FileAccess.Read);
-            PackageDescriptor installedpackage = (PackageDescriptor)serializer.Deserialize(fs);
-            fs.Close();
+            PackageDescriptor installedpackage;
+            using (FileStream fs = new FileStream(curXML, FileMode.Open, FileAccess.Read))
+            {
+                installedpackage = (PackageDescriptor)serializer.Deserialize(fs);
+            }
 
             reportInfo("Checking files for changes");
             foreach (PackageFileEntry pfeInstalled in installedpackage.m_Directory)
@@ -426,19 +430,29 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
             reportInfo("...Extracting file: " + fileName);
             byte[] buffer = new byte[65536];
             long endpos = m_FileDataPosition + fileEntry.m_Offset + fileEntry.m_Length;
-            while (pkgReader.BaseStream.Position != endpos)
+            try
             {
-                int copybytes = 65536;
-                if (pkgReader.BaseStream.Position + 65536 > endpos)
+                while (pkgReader.BaseStream.Position != endpos)
                 {
-                    copybytes = (int)(endpos - pkgReader.BaseStream.Position);
+                    int copybytes = 65536;
+                    if (pkgReader.BaseStream.Position + 65536 > endpos)
+                    {
+                        copybytes = (int)(endpos - pkgReader.BaseStream.Position);
+                    }
+                    copybytes = pkgReader.Read(buffer, 0, copybytes);
+                    if (copybytes == 0)
+                    {
+                        break; // the package ends before the file's data does
+                    }
+                    outWriter.Write(buffer, 0, copybytes);
+                    reportBytesDone(-copybytes);
                 }
-                pkgReader.Read(buffer, 0, copybytes);
-                outWriter.Write(buffer, 0, copybytes);
-                reportBytesDone(-copybytes);
+                outWriter.Flush();
             }
-            outWriter.Flush();
-            outWriter.Close();
+            finally
+            {
+                outWriter.Close();
+            }
         }
         /// <summary>
         /// Install all files to destination from package.
@@ -661,11 +675,14 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
         {
             try 
             {
-                FileStream fs = new FileStream(descriptorFile, FileMode.Open, FileAccess.Read);
                 System.Xml.Serialization.XmlSerializer serializer =
                     new System.Xml.Serialization.XmlSerializer(typeof(PackageDescriptor));
 
-                PackageDescriptor installedpackage = (PackageDescriptor)serializer.Deserialize(fs);
+                PackageDescriptor installedpackage;
+                using (FileStream fs = new FileStream(descriptorFile, FileMode.Open, FileAccess.Read))
+                {
+                    installedpackage = (PackageDescriptor)serializer.Deserialize(fs);
+                }
                 vers = installedpackage.m_ReleaseVersion;
                 date = installedpackage.m_ReleaseDate;
                 info = installedpackage.m_ReleaseNotes;
@@ -698,9 +715,10 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
                 installer.LogActivity += new PackageInstaller.InstallActivityHandler(pInstaller_LogActivity);
                 installer.InstallBytesDone += new PackageInstaller.InstallBytesDoneHandler(pInstaller_InstallBytesDone);
                 installer.InstallError += new PackageInstaller.InstallErrorHandler(pInstaller_InstallError);
-                InstallerList.Add(installer);
-
-                installer.ReadPackageHeaderAndDescriptor(pkgFile);
+                if (installer.ReadPackageHeaderAndDescriptor(pkgFile))
+                {
+                    InstallerList.Add(installer);
+                }
             }
 
             logWriter.Close();

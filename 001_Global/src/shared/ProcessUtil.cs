@@ -10,6 +10,7 @@ namespace Agilent.CYVOTOR.Explorer.Utility
         {
             System.Diagnostics.Process[] processlist = GetProcessByName(moduleName);
             string str = moduleName.ToLower();
+            bool exited = processlist.Length > 0;
             foreach (System.Diagnostics.Process theprocess in processlist)
             {
                 IntPtr hwnd = theprocess.MainWindowHandle;
@@ -21,9 +22,9 @@ namespace Agilent.CYVOTOR.Explorer.Utility
                 {
                     theprocess.Kill();
                 }
-                return theprocess.WaitForExit(maxWaitMS);
+                exited = theprocess.WaitForExit(maxWaitMS) && exited;
             }
-            return processlist.Length > 0;
+            return exited;
         }
 
         public static System.Diagnostics.Process[] GetProcessByName(string moduleName)
@@ -53,7 +54,6 @@ namespace Agilent.CYVOTOR.Explorer.Utility
                         System.Diagnostics.Process _process = System.Diagnostics.Process.GetProcessById(processInfo.th32ProcessID);
                         resultList.Add(_process);
                     }
-                    else
                     {
                         processInfo.dwSize = System.Runtime.InteropServices.Marshal.SizeOf(processInfo);
                         while (NativeMethods.Process32Next(hSnapShot, ref processInfo) != 0)

@@ -25,6 +25,7 @@ namespace StartupShell
             try
             {
                 m_TcpServer = new TcpListener(IPAddressHost, port);
+                m_TcpServer.Start();
                 ThreadPool.QueueUserWorkItem(new WaitCallback(DoClientAccepting), m_TcpServer);
             }
             catch
@@ -36,8 +37,6 @@ namespace StartupShell
         private void DoClientAccepting(object server)
         {
             TcpListener s = (TcpListener)server;
-
-            s.Start();
 
             /* Accept and queue client connection requests */
             while (true)

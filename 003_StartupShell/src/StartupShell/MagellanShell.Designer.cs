@@ -35,8 +35,9 @@ namespace StartupShell
         /// </summary>
         private void InitializeComponent()
         {
+            this.components = new System.ComponentModel.Container();
             this.m_splashScreen = new System.Windows.Forms.PictureBox();
-            this.m_timer1 = new System.Windows.Forms.Timer();
+            this.m_timer1 = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
             // 
             // m_splashScreen

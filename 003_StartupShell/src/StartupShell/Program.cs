@@ -70,6 +70,7 @@ namespace StartupShell
             {
                 string[] tokens = input.Trim(delims).Split(seperators);
                 tokens[0] = tokens[0].ToUpper();	// enforce case-insensitive
+                if (tokens.Length == 1) tokens = new string[] { tokens[0], "" };	// a tag without a value reads as an empty one
 
                 switch (tokens[0])
                 {

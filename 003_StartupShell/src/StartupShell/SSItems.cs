@@ -66,9 +66,7 @@ namespace StartupShell
                     return item;
                 }
             }
-            SSItem newItem = new SSItem(name);
-            this.List.Add(newItem);
-            return newItem;
+            return null;
         }
 
     }

@@ -7,7 +7,7 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall {
     static class Program {
         static void Usage() {
             Console.WriteLine("Command Line Args: [/S {0|n|-1} ][/E {0|-1}] [/PKG <dir>] [/SELECTOR <model>] [<Package File>] [<Package File>] [/CLEAN <folder>] [/CHKSIZE <folder=freeMB> \n");
-            File.Create("\\Temp\\.fwinstall_cancelled");
+            File.Create("\\Temp\\.fwinstall_cancelled").Close();
         }
         public static FileInfo SearchForPackages(FWInstallConfig installArgs) {
             string[] dirs = { "\\Hard Disk2", "\\Hard Disk", "\\Storage Card\\" };
@@ -39,7 +39,7 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall {
             File.Delete("\\Temp\\.fwinstall_cancelled");
             File.Delete("\\Temp\\.fwinstall_proceed");
             if (!File.Exists("\\Temp\\.fwinstall_prompting")) {
-                File.Create("\\Temp\\.fwinstall_prompting");
+                File.Create("\\Temp\\.fwinstall_prompting").Close();
             }
             FWInstallConfig fwConfig = new FWInstallConfig();
             int i = 0;
@@ -82,7 +82,10 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall {
                         Usage();
                         return 0;
                     }
-                    fwConfig.m_startMode = int.Parse(Args[i]);
+                    if (!int.TryParse(Args[i], out fwConfig.m_startMode)) {
+                        Usage();
+                        return 0;
+                    }
                     i++;
                 } else if (Args[i].ToUpper().CompareTo("/E") == 0) {
                     i++;
@@ -91,7 +94,10 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall {
                         Usage();
                         return 0;
                     }
-                    fwConfig.m_exitMode = int.Parse(Args[i]);
+                    if (!int.TryParse(Args[i], out fwConfig.m_exitMode)) {
+                        Usage();
+                        return 0;
+                    }
                     i++;
                 } else if (Args[i].ToUpper().CompareTo("/SELECTOR") == 0) {
                     i++;
@@ -132,14 +138,14 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall {
             }
             if (fwConfig.m_PackageList.Count == 0 && fwConfig.m_startMode!= -1 ) {
                 // No Package specified and not checking free memory, so signal cancellation
-                File.Create("\\Temp\\.fwinstall_cancelled");
+                File.Create("\\Temp\\.fwinstall_cancelled").Close();
                 return 0;
             }
             // Spin up the app to start installation
             Application.Run(new FWInstallForm(fwConfig));
             if (fwConfig.m_exitAction >= 0) {
                 // Create file indicating we cancelled
-                File.Create("\\Temp\\.fwinstall_cancelled");
+                File.Create("\\Temp\\.fwinstall_cancelled").Close();
             }
             return fwConfig.m_exitAction;
         }

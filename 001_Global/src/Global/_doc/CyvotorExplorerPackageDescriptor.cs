@@ -88,10 +88,10 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
         public static PackageDescriptor Create(string xmlFile)
         {
             XmlSerializer ser = new XmlSerializer(typeof(PackageDescriptor));
-            FileStream fs = new FileStream(xmlFile, FileMode.Open, FileAccess.Read);
-            PackageDescriptor newObj = (PackageDescriptor) ser.Deserialize(fs);
-            fs.Close();
-            return newObj;
+            using (FileStream fs = new FileStream(xmlFile, FileMode.Open, FileAccess.Read))
+            {
+                return (PackageDescriptor) ser.Deserialize(fs);
+            }
         }
 
         public static PackageDescriptor Recall(byte[] xmlMemory, out byte[] md5value)
@@ -134,9 +134,10 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             byte[] md5value = md5.ComputeHash(memOut);
             memOut.Seek(0, SeekOrigin.Begin);
-            FileStream fs = new FileStream(xmlFile, FileMode.Create, FileAccess.Write);
-            fs.Write(memOut.ToArray(), 0, (int)memOut.Length);
-            fs.Close();
+            using (FileStream fs = new FileStream(xmlFile, FileMode.Create, FileAccess.Write))
+            {
+                fs.Write(memOut.ToArray(), 0, (int)memOut.Length);
+            }
             return md5value;
         }
     }

@@ -95,7 +95,7 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
 			panel2.Visible = true;
 			infoText.Visible = false;
 
-			System.IO.File.Create("\\Temp\\.fwinstall_proceed");
+			System.IO.File.Create("\\Temp\\.fwinstall_proceed").Close();
 			this.installWorker1.RunWorkerAsync();
 
 		}
@@ -108,12 +108,15 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
 
 			if (package != null)
 			{
-				this.UserInputTimer.Tick -= new System.EventHandler(this.WaitingForStart_Tick);
+				this.UserInputTimer.Tick -= new System.EventHandler(this.WaitingForMediaInsert_Tick);
 
 				installConfig.m_PackageList.Add(package.FullName);
 
 				this.Unpack_Load(package);
-				StartButton_Click(null, null);
+				if (installConfig.m_startMode < 0)
+				{
+					StartButton_Click(null, null);
+				}
 			}
 			else
 			{
@@ -307,8 +310,8 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
 
 		void Unpack_Load(FileInfo selectedPackage)
 		{
-			installConfig.m_rootMedia = selectedPackage.DirectoryName;
-			installConfig.m_MediaName = makeMediaName(installConfig.m_rootMedia);
+			installConfig.m_rootMedia = selectedPackage.FullName;
+			installConfig.m_MediaName = makeMediaName(selectedPackage.DirectoryName);
 
 			UserInputTimer.Enabled = true;
 			UserInputTimer.Interval = 500;
@@ -320,6 +323,13 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
 
 			m_installers = PackageInstaller.PerformLoadHeaders(
 				installConfig.m_PackageList, installConfig.m_Model);
+			if (m_installers.Count == 0)
+			{
+				// no package passed its checks (see the log): nothing to install
+				this.installConfig.m_Exit = FWInstallConfig.ExitStates.ERROR;
+				Close();
+				return;
+			}
 
 			PackageInstaller machine = (PackageInstaller)m_installers[0];
 			String installerName, releaseNumber, releaseDateTime, releaseNotes;
@@ -424,7 +434,7 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
 
 		void FWInstallForm_KeyUp(object sender, KeyEventArgs e)
 		{
-			if (e.KeyValue == F1_VK)
+			if (e.KeyValue == F1_VK && StartButton.Visible)
 			{
 				StartButton_Click(sender, e);
 				return;
