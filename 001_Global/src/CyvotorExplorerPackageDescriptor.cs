@@ -101,8 +101,7 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
 
             XmlSerializer ser = new XmlSerializer(typeof(PackageDescriptor));
             MemoryStream ms = new MemoryStream(xmlMemory, false);
-            PackageDescriptor newObj = (PackageDescriptor)ser.Deserialize(ms);
-            return newObj;
+            return (PackageDescriptor)ser.Deserialize(ms);
         }
 
         public static bool CheckSum(ref byte[] src1, ref byte[] src2)

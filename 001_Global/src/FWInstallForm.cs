@@ -331,12 +331,12 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
 				return;
 			}
 
-			PackageInstaller machine = (PackageInstaller)m_installers[0];
+			PackageInstaller installer = (PackageInstaller)m_installers[0];
 			String installerName, releaseNumber, releaseDateTime, releaseNotes;
 
-			machine.ReadPackageInfo(out installerName, 
-			                        out releaseNumber,
-			                        out releaseDateTime, out releaseNotes);
+			installer.ReadPackageInfo(out installerName, 
+			                          out releaseNumber,
+			                          out releaseDateTime, out releaseNotes);
 			releaseVersion.Text = releaseNumber;
 			releaseDate.Text = releaseDateTime;
 			if (releaseNotes != null)
@@ -356,7 +356,7 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
 			report.m_State = InstallerReport.State.DONE_OK;
 			updateStage(report);
 
-			packageFile.Text = packageFile.Text = "" + "["+installConfig.m_MediaName+"] "+selectedPackage.Name;
+			packageFile.Text = "["+installConfig.m_MediaName+"] "+selectedPackage.Name;
 
 			//record newly created installer name to file
 			StreamWriter SW = new StreamWriter(installConfig.m_LogDir+"ROOTPACKAGEINFO.TXT", true);
@@ -425,8 +425,8 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
 			StartButton_Click(null, null);
 		}
 
-		private const int F1_VK = 112;
-		private const int F6_VK = 117;
+		private const int F1_VK = (int)Keys.F1;
+		private const int F6_VK = (int)Keys.F6;
 		
 		void FWInstallForm_KeyPress(object sender, KeyPressEventArgs e)
 		{

@@ -85,8 +85,6 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
             pkgFS = new FileStream(packageFile, FileMode.Open, FileAccess.Read);
             pkgReader = new BinaryReader(pkgFS);
 
-            string tempFile = "tmp."+packageFile+".xml";
-
             
             // Verify Header 0x05773298
             if (pkgReader.ReadUInt32() != 0x05773298)
@@ -506,8 +504,6 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
 
             FileStream checkFS = new FileStream(file, FileMode.Open, FileAccess.Read);
 
-            MemoryStream ms = new MemoryStream();
-
             System.Security.Cryptography.MD5 md5 = new
                 System.Security.Cryptography.MD5CryptoServiceProvider();
 
@@ -515,8 +511,6 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
                 System.Security.Cryptography.CryptoStream(checkFS, md5,
                     System.Security.Cryptography.CryptoStreamMode.Read);
 
-            BinaryReader checkReader = new BinaryReader(checkFS);
-            
             buffer = new byte[65536];
             
             while (checkFS.Position != fi.Length)
@@ -703,7 +697,7 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
             ArrayList InstallerList = new ArrayList();
 
             report = new InstallerReport();
-            File.Delete(@"\Temp\.installlog.txt");
+            File.Delete(tmpLogfile);
 
             logWriter = new StreamWriter(tmpLogfile);
             PackageInstaller.pInstaller_LogActivity("$Starting Firmware Install...");
@@ -767,9 +761,9 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
             
             logWriter.AutoFlush = true;
 
-            StreamReader steamReader = new StreamReader((tmpLogfile));
-            logWriter.Write(steamReader.ReadToEnd());
-            steamReader.Close();
+            StreamReader streamReader = new StreamReader(tmpLogfile);
+            logWriter.Write(streamReader.ReadToEnd());
+            streamReader.Close();
             File.Delete(tmpLogfile);
 
 
@@ -884,11 +878,11 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
                 totalBytesToDo += count;
             }
 
-            int completetag = 100 - (int)(((double)totalBytesToDo / (double)totalBytes) * 100);
+            int percentComplete = 100 - (int)(((double)totalBytesToDo / totalBytes) * 100);
             if (worker != null)
             {
                 System.Threading.Thread.Sleep(10);
-                worker.ReportProgress(completetag, report);
+                worker.ReportProgress(percentComplete, report);
 
                 if (worker.CancellationPending)
                 {

@@ -64,7 +64,7 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall {
                                 File.Copy(fwConfig.m_OldLogDir + fName, fwConfig.m_LogDir + fName);
                             }
 
-                            StreamReader sr = new StreamReader(fwConfig.m_LogDir + "ROOTPACKAGEINFO.TXT");
+                            StreamReader sr = new StreamReader(fwConfig.m_LogDir + fName);
                             fwConfig.m_rootMedia = sr.ReadLine();
                             fwConfig.m_rootPackage = sr.ReadLine();
                             try {

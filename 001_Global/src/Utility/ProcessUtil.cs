@@ -9,7 +9,6 @@ namespace Agilent.CYVOTOR.Explorer.Utility
         public static bool KillProcessByName(string moduleName, int maxWaitMS)
         {
             System.Diagnostics.Process[] processlist = GetProcessByName(moduleName);
-            string str = moduleName.ToLower();
             bool exited = processlist.Length > 0;
             foreach (System.Diagnostics.Process theprocess in processlist)
             {
@@ -49,7 +48,7 @@ namespace Agilent.CYVOTOR.Explorer.Utility
                 {
                     // Cycle through all other processes in the snapshot
 
-                    if (str == (processInfo.szExeFile).ToLower())
+                    if (str == processInfo.szExeFile.ToLower())
                     {
                         System.Diagnostics.Process _process = System.Diagnostics.Process.GetProcessById(processInfo.th32ProcessID);
                         resultList.Add(_process);
@@ -58,7 +57,7 @@ namespace Agilent.CYVOTOR.Explorer.Utility
                         processInfo.dwSize = System.Runtime.InteropServices.Marshal.SizeOf(processInfo);
                         while (NativeMethods.Process32Next(hSnapShot, ref processInfo) != 0)
                         {
-                            if (str == (processInfo.szExeFile).ToLower())
+                            if (str == processInfo.szExeFile.ToLower())
                             {
                                 System.Diagnostics.Process _process = System.Diagnostics.Process.GetProcessById(processInfo.th32ProcessID);
                                 resultList.Add(_process);
