@@ -32,9 +32,9 @@ namespace Tests
 			}
 			m_port = port;
 			ProgramType.GetField("m_allStreamsListenerPort", Private).SetValue(null, port);
-			ProgramType.GetField("mS", Private).SetValue(null, null);
+			ProgramType.GetField("m_Shell", Private).SetValue(null, null);
 			m_run = Ui.Start(() => ProgramType.GetMethod("Main", Private).Invoke(null, null));
-			WaitFor(() => (m_shell = (MagellanShell)Field(ProgramType, null, "mS")) != null && m_shell.IsHandleCreated && m_shell.Visible, "the splash screen");
+			WaitFor(() => (m_shell = (MagellanShell)Field(ProgramType, null, "m_Shell")) != null && m_shell.IsHandleCreated && m_shell.Visible, "the splash screen");
 		}
 
 		/// <summary>Starts the shell with an INI file beside the program, which stays there until the check is done.</summary>

@@ -20,7 +20,7 @@ namespace StartupShell
             string host_name = "localhost";
             IPHostEntry hent = Dns.GetHostEntry(host_name);
             IPAddress[] list = hent.AddressList;
-            IPAddress IPAddressHost = IPAddress.Parse(list[0].ToString());
+            IPAddress IPAddressHost = list[0];
 
             try
             {
@@ -64,12 +64,12 @@ namespace StartupShell
                     {
                         try
                         {
-                            string msn;
-                            if ((msn = sr.ReadLine()) != null)
+                            string line;
+                            if ((line = sr.ReadLine()) != null)
                             {
                                 if (m_StreamsReadLine != null)
                                 {
-                                    m_StreamsReadLine(msn);
+                                    m_StreamsReadLine(line);
                                 }
                             }
                             else

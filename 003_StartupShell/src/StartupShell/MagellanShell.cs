@@ -12,7 +12,7 @@ namespace StartupShell
 {
     public partial class MagellanShell : Form
     {
-        #region Native & OGL Interfaces
+        #region Native Interfaces
         [DllImport("CoreDll.dll")]
         public extern static int GetSystemMemoryDivision(ref uint lpdwStorePages, ref uint lpdwRamPages, ref uint lpdwPageSize);
 
@@ -299,7 +299,7 @@ namespace StartupShell
         {
             InitializeComponent();
           
-            #region GL Settings
+            #region Settings
             m_maxScrollLines = 20;
             m_mainStatusText = "";
             #endregion
@@ -387,16 +387,16 @@ namespace StartupShell
 
                         case "SYSMEMDIV":               // format : SYSMEMDIV <percentage of total memory given to store pages>
 
-                            uint dwUnused = 0;
+                            uint dwStore = 0;
                             uint dwRam = 0;
                             uint dwPageSize = 0;
                             uint nMADiv = Convert.ToUInt32(tokens[1]);
 
-                            GetSystemMemoryDivision(ref dwUnused, ref dwRam, ref dwPageSize);
+                            GetSystemMemoryDivision(ref dwStore, ref dwRam, ref dwPageSize);
 
-                            dwUnused = (dwUnused + dwRam) * nMADiv / 100;
+                            dwStore = (dwStore + dwRam) * nMADiv / 100;
 
-                            SetSystemMemoryDivision(dwUnused);
+                            SetSystemMemoryDivision(dwStore);
                             break;
 
                         default:
@@ -625,7 +625,7 @@ namespace StartupShell
 
         private void MagellanShell_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == (char)27)
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 ShowScrollText = !ShowScrollText;
             }
@@ -652,7 +652,7 @@ namespace StartupShell
             {
                 Point gravity = new Point(drawingArea.X + shadowPix, drawingArea.Y + shadowPix);
                 Rectangle newArea = new Rectangle(gravity.X, gravity.Y, drawingArea.Size.Width, drawingArea.Height);
-                g.DrawString(str, font, new SolidBrush(Color.FromArgb(Color.Gray.R, Color.Gray.G, Color.Gray.B)), newArea);
+                g.DrawString(str, font, new SolidBrush(Color.Gray), newArea);
             }
             g.DrawString(str, font, new SolidBrush(Color.White), drawingArea);
         }

@@ -14,7 +14,7 @@ namespace StartupShell
         static private char[] delims = new[] { '<', '/', '>' };
         static private char[] seperators = new[] { '=' };
 
-        static MagellanShell mS;
+        static MagellanShell m_Shell;
         static int counter;
 
         static StartupShell.SSItemCollection m_ItemCollection;
@@ -23,40 +23,40 @@ namespace StartupShell
         [MTAThread]
         static void Main()
         {
-            mS = new MagellanShell();
+            m_Shell = new MagellanShell();
 
-            AllStreamsTcpListener l = new AllStreamsTcpListener(m_allStreamsListenerPort);
+            AllStreamsTcpListener listener = new AllStreamsTcpListener(m_allStreamsListenerPort);
 
             m_ItemCollection = new SSItemCollection();
 
-            mS.BackgroundImageFile = "\\Agilent\\Magellan\\FieldFox_SplashScreen.png";
+            m_Shell.BackgroundImageFile = "\\Agilent\\Magellan\\FieldFox_SplashScreen.png";
 
             // Hide scroll text
-            mS.ShowScrollText = false;
+            m_Shell.ShowScrollText = false;
 
             // Disable Progress bar in start screen
-            mS.ShowProgressBar = false;
+            m_Shell.ShowProgressBar = false;
 
             // Enable Main Status display
-            mS.ShowMainStatusText = true;
+            m_Shell.ShowMainStatusText = true;
 
             // Initializing progress bar
-            mS.ProgressBarValue = 0;
+            m_Shell.ProgressBarValue = 0;
 
-            System.Windows.Forms.Timer autoT = new System.Windows.Forms.Timer();
-            autoT.Interval = 250;
-            autoT.Enabled = false;
-            autoT.Tick += new System.EventHandler(x_Tick);
+            System.Windows.Forms.Timer autoTimer = new System.Windows.Forms.Timer();
+            autoTimer.Interval = 250;
+            autoTimer.Enabled = false;
+            autoTimer.Tick += new System.EventHandler(autoTimer_Tick);
             
-            l.m_StreamsReadLine += new AllStreamsTcpListener.AllStreamsInDelegate(OnScrollText);
-            Application.Run(mS);
+            listener.m_StreamsReadLine += new AllStreamsTcpListener.AllStreamsInDelegate(OnScrollText);
+            Application.Run(m_Shell);
         }
 
         static void OnScrollText(string line)
         {
             Parse(line);
         }
-        static void x_Tick(object sender, EventArgs e)
+        static void autoTimer_Tick(object sender, EventArgs e)
         {
             counter++;
         }
@@ -66,7 +66,7 @@ namespace StartupShell
             #region tag command processing
             // Format of tag input checking consists of a tag prefix <, string, then
             // the suffix /> at the right end i.e. <...../>
-            if (((input.StartsWith("<")) && (input.EndsWith("/>"))))
+            if (input.StartsWith("<") && input.EndsWith("/>"))
             {
                 string[] tokens = input.Trim(delims).Split(seperators);
                 tokens[0] = tokens[0].ToUpper();	// enforce case-insensitive
@@ -74,13 +74,13 @@ namespace StartupShell
 
                 switch (tokens[0])
                 {
-                    case "TITLE": mS.Title = tokens[1]; break;
-                    case "PNAME": mS.ProductNumber = tokens[1]; break;
-                    case "PDESC": mS.ProductDescripter = tokens[1]; break;
-                    case "PURL": mS.ProductUrl = tokens[1]; break;
-                    case "PVER": mS.FirmwareVersion = tokens[1]; break;
-                    case "PCPR": mS.CopyrightInfo = tokens[1]; break;
-                    case "PIMG": mS.BackgroundImageFile = tokens[1]; break;
+                    case "TITLE": m_Shell.Title = tokens[1]; break;
+                    case "PNAME": m_Shell.ProductNumber = tokens[1]; break;
+                    case "PDESC": m_Shell.ProductDescripter = tokens[1]; break;
+                    case "PURL": m_Shell.ProductUrl = tokens[1]; break;
+                    case "PVER": m_Shell.FirmwareVersion = tokens[1]; break;
+                    case "PCPR": m_Shell.CopyrightInfo = tokens[1]; break;
+                    case "PIMG": m_Shell.BackgroundImageFile = tokens[1]; break;
                     case "PMSG":
                         string[] MSG = tokens[1].Split(',');
                         if (MSG.Length != 2)
@@ -88,24 +88,24 @@ namespace StartupShell
                             MSG = tokens[1].Split(':');
                         }
                         
-                        if ((MSG.Length == 2))
+                        if (MSG.Length == 2)
                         {
-                            if ((MSG[0].ToUpper() == "ON")) { mS.ShowMainStatusText = true; }
-                            else if ((MSG[0].ToUpper() == "OFF")) { mS.ShowMainStatusText = false; }
+                            if (MSG[0].ToUpper() == "ON") { m_Shell.ShowMainStatusText = true; }
+                            else if (MSG[0].ToUpper() == "OFF") { m_Shell.ShowMainStatusText = false; }
 
-                            mS.MainStatusText = MSG[1];
+                            m_Shell.MainStatusText = MSG[1];
                         }
                         break;
 
                     case "PBAR":
                         string[] ONOFF = tokens[1].Split(',');
                         
-                        if ((ONOFF.Length == 2))
+                        if (ONOFF.Length == 2)
                         {
-                            if ((ONOFF[0].ToUpper() == "ON")) { mS.ShowProgressBar = true; }
-                            else if ((ONOFF[0].ToUpper() == "OFF")) { mS.ShowProgressBar = false; }
+                            if (ONOFF[0].ToUpper() == "ON") { m_Shell.ShowProgressBar = true; }
+                            else if (ONOFF[0].ToUpper() == "OFF") { m_Shell.ShowProgressBar = false; }
                             
-                            try { mS.ProgressBarValue = Convert.ToInt32(ONOFF[1]); }
+                            try { m_Shell.ProgressBarValue = Convert.ToInt32(ONOFF[1]); }
                             catch { }
                         }
                         break;
@@ -113,7 +113,7 @@ namespace StartupShell
                     case "PBAUTO":  // PBAUTO = Duration, Begin, End=100
                         string[] RUN = tokens[1].Split(',');
                        
-                        if ((RUN.Length == 3))
+                        if (RUN.Length == 3)
                         {
                             
                             try
@@ -122,9 +122,9 @@ namespace StartupShell
                                 int b = Convert.ToInt32(RUN[1]);
                                 int e = Convert.ToInt32(RUN[2]);
 
-                                mS.ProgressBarEnd = e; // end and begin must be set before the duration, which resets the progress bar
-                                mS.ProgressBarBegin = b;
-                                mS.ProgressBarDuration = d;
+                                m_Shell.ProgressBarEnd = e; // end and begin must be set before the duration, which resets the progress bar
+                                m_Shell.ProgressBarBegin = b;
+                                m_Shell.ProgressBarDuration = d;
                                 
                             }
                             catch { }
@@ -149,17 +149,17 @@ namespace StartupShell
                             
                             if (item != null)
                             {
-                                if ((parts[2] != "")) item.status = parts[2];
+                                if (parts[2] != "") item.status = parts[2];
                                 
-                                if ((parts[3] != "")) item.description = parts[3];
+                                if (parts[3] != "") item.description = parts[3];
                             }
-                            mS.Items = m_ItemCollection;
+                            m_Shell.Items = m_ItemCollection;
                         }
                         break;
 
                     #region Close
                     case "QUIT":
-                        mS.Close(); break; 
+                        m_Shell.Close(); break; 
                     #endregion
 
                     case "DBG":
@@ -167,7 +167,7 @@ namespace StartupShell
                         break;
 
                     default:
-                        mS.ScrollingText = input;
+                        m_Shell.ScrollingText = input;
                         break;
                 }
             }
