@@ -122,7 +122,7 @@ namespace Renvaren.Controls.SmartGrid
 		public static bool AutoColumns = false; // if true then the columns wil be generated automatically
 		public static bool AutoColumnWidth = false;
 
-		int s_scrollLastH = 0;
+		int m_scrollLastH = 0;
 
 		Conversion m_conversion;
 
@@ -273,8 +273,8 @@ namespace Renvaren.Controls.SmartGrid
 		{
 			if (!e.Handled)
 			{
-				Cell cls = SelectedCell;
-				if (cls.Column.EditMode != EditMode.None)
+				Cell cell = SelectedCell;
+				if (cell.Column.EditMode != EditMode.None)
 				{
 					switch (e.KeyData)
 					{
@@ -284,10 +284,10 @@ namespace Renvaren.Controls.SmartGrid
 								{
 									--ActiveRowIndex;
 									e.Handled = true;
-									Column cls_CurrenCol = Columns[m_activeColumnIndex];
-									if ((cls_CurrenCol.CellEdit == CellEditType.TextBox ||
-										cls_CurrenCol.CellEdit == CellEditType.Custom) &&
-										cls_CurrenCol.EditMode == EditMode.Auto)
+									Column currentColumn = Columns[m_activeColumnIndex];
+									if ((currentColumn.CellEdit == CellEditType.TextBox ||
+										currentColumn.CellEdit == CellEditType.Custom) &&
+										currentColumn.EditMode == EditMode.Auto)
 									{
 										EditSelectedCell();
 									}
@@ -300,10 +300,10 @@ namespace Renvaren.Controls.SmartGrid
 								{
 									++ActiveRowIndex;
 									e.Handled = true;
-									Column cls_CurrenCol = Columns[m_activeColumnIndex];
-									if ((cls_CurrenCol.CellEdit == CellEditType.TextBox ||
-										cls_CurrenCol.CellEdit == CellEditType.Custom) &&
-										cls_CurrenCol.EditMode == EditMode.Auto)
+									Column currentColumn = Columns[m_activeColumnIndex];
+									if ((currentColumn.CellEdit == CellEditType.TextBox ||
+										currentColumn.CellEdit == CellEditType.Custom) &&
+										currentColumn.EditMode == EditMode.Auto)
 									{
 										EditSelectedCell();
 									}
@@ -318,10 +318,10 @@ namespace Renvaren.Controls.SmartGrid
 									{
 										--ActiveColumnIndex;
 										e.Handled = true;
-										Column cls_CurrenCol = Columns[m_activeColumnIndex];
-										if ((cls_CurrenCol.CellEdit == CellEditType.TextBox ||
-											cls_CurrenCol.CellEdit == CellEditType.Custom) &&
-											cls_CurrenCol.EditMode == EditMode.Auto)
+										Column currentColumn = Columns[m_activeColumnIndex];
+										if ((currentColumn.CellEdit == CellEditType.TextBox ||
+											currentColumn.CellEdit == CellEditType.Custom) &&
+											currentColumn.EditMode == EditMode.Auto)
 										{
 											EditSelectedCell();
 										}
@@ -337,11 +337,11 @@ namespace Renvaren.Controls.SmartGrid
 									{
 										++ActiveColumnIndex;
 										e.Handled = true;
-										Column cls_CurrenCol = Columns[m_activeColumnIndex];
-										if (cls_CurrenCol.CellEdit == CellEditType.TextBox ||
-											cls_CurrenCol.CellEdit == CellEditType.Custom)
+										Column currentColumn = Columns[m_activeColumnIndex];
+										if (currentColumn.CellEdit == CellEditType.TextBox ||
+											currentColumn.CellEdit == CellEditType.Custom)
 										{
-											if (cls_CurrenCol.EditMode == EditMode.Auto)
+											if (currentColumn.EditMode == EditMode.Auto)
 											{
 												EditSelectedCell();
 											}
@@ -352,7 +352,7 @@ namespace Renvaren.Controls.SmartGrid
 							}
 					}
 				}
-				if (cls.Column.EditMode == EditMode.OnEnter && e.KeyData == Keys.Return)
+				if (cell.Column.EditMode == EditMode.OnEnter && e.KeyData == Keys.Return)
 				{
 					EndEdit();
 				}
@@ -740,7 +740,7 @@ namespace Renvaren.Controls.SmartGrid
 				m_mapLast = m_dbConnector.Mapping;
 				m_iInsertIndex = -1; //means append at end
 
-				if (LoadDataChunk((DelayLoad && !(m_iInsertIndex > m_colRows.Count))))
+				if (LoadDataChunk(DelayLoad && !(m_iInsertIndex > m_colRows.Count)))
 				{
 					// we loaded everything, close now
 					CloseConnector();
@@ -749,7 +749,7 @@ namespace Renvaren.Controls.SmartGrid
 				{
 					// we didn't load everything, probably because of
 					// delay loading, update screen and continue in delay loading
-					if (LoadDataChunk((DelayLoad && !(m_iInsertIndex > m_colRows.Count))))
+					if (LoadDataChunk(DelayLoad && !(m_iInsertIndex > m_colRows.Count)))
 					{
 						CloseConnector();
 					}
@@ -804,9 +804,9 @@ namespace Renvaren.Controls.SmartGrid
 			int iAllowedHeight = this.Height;
 			while (m_dbConnector.MoveNext())
 			{
-				Row cls = new Row(RowHeight, m_dbConnector.Current, m_mapLast);
-				m_colRows.Add(cls);
-				iAllowedHeight -= cls.Height;
+				Row row = new Row(RowHeight, m_dbConnector.Current, m_mapLast);
+				m_colRows.Add(row);
+				iAllowedHeight -= row.Height;
 				if (bDelay && iAllowedHeight < 0)
 				{
 					m_bVScrollBarNeedsUpdating = true;
@@ -1046,7 +1046,7 @@ namespace Renvaren.Controls.SmartGrid
 				{
 					string val = Convert.ToString(c.Data);
 					if (val != String.Empty)
-						b = Convert.ToInt32(val) == 0x0 ? false : true;
+						b = Convert.ToInt32(val) != 0;
 				}
 				catch
 				{
@@ -1096,8 +1096,7 @@ namespace Renvaren.Controls.SmartGrid
 		public void EndEdit()
 		{
 			if (m_nEditedColumn < 0 || m_nEditedRow < 0) return;
-			Cell cl = null;
-			cl = Cells[m_nEditedRow, m_nEditedColumn];
+			Cell cl = Cells[m_nEditedRow, m_nEditedColumn];
 
 			Column column = cl.Column;
 			if (column.CellEdit == CellEditType.TextBox)
@@ -1689,26 +1688,26 @@ namespace Renvaren.Controls.SmartGrid
 
 		private void DrawControl(Control control)
 		{
-			Cell cls = Cells[m_nEditedRow, m_nEditedColumn];
+			Cell cell = Cells[m_nEditedRow, m_nEditedColumn];
 			int nDockedColumns = DockedColumns;
-			if (cls.ColumnIndex >= 0 && cls.RowIndex >= 0)
+			if (cell.ColumnIndex >= 0 && cell.RowIndex >= 0)
 			{
-				if (cls.Column.CellEdit == CellEditType.Custom)
+				if (cell.Column.CellEdit == CellEditType.Custom)
 				{
 					// If Cell is not visible: bounds are off-screen
 					Rectangle bounds;
 					if (m_nEditedRow > this.m_colCells.LastVisibleRowIndex ||
 						(m_nEditedRow >= DockedRows && m_nEditedRow < m_colCells.FirstVisibleRowIndex) ||
-						(cls.Y < 0 && cls.X < 0)) // empty cell bounds (-1,-1,0,0) when RowHeadersVisible = false and AllowResize = false
-						bounds = new Rectangle(0, -cls.Height - 10, cls.Width, cls.Height);
+						(cell.Y < 0 && cell.X < 0)) // empty cell bounds (-1,-1,0,0) when RowHeadersVisible = false and AllowResize = false
+						bounds = new Rectangle(0, -cell.Height - 10, cell.Width, cell.Height);
 					else
 					{
-						bounds = new Rectangle(cls.X - 1, cls.Y - 1, cls.Width + 1, cls.Height + 1);
+						bounds = new Rectangle(cell.X - 1, cell.Y - 1, cell.Width + 1, cell.Height + 1);
 
-						if (nDockedColumns > 0 && cls.ColumnIndex >= nDockedColumns)
+						if (nDockedColumns > 0 && cell.ColumnIndex >= nDockedColumns)
 						{
-							Cell dockedCell = Cells[cls.RowIndex, nDockedColumns - 1];
-							if (dockedCell.X + dockedCell.Width > cls.X)
+							Cell dockedCell = Cells[cell.RowIndex, nDockedColumns - 1];
+							if (dockedCell.X + dockedCell.Width > cell.X)
 							{
 								bounds.Width -= dockedCell.X + dockedCell.Width - bounds.X;
 								bounds.X = dockedCell.X + dockedCell.Width;
@@ -1716,8 +1715,8 @@ namespace Renvaren.Controls.SmartGrid
 						}
 						else if (RowHeadersVisible)
 						{
-							Cell headerCell = Cells[cls.RowIndex, -1];
-							if (headerCell.X + headerCell.Width > cls.X)
+							Cell headerCell = Cells[cell.RowIndex, -1];
+							if (headerCell.X + headerCell.Width > cell.X)
 							{
 								bounds.Width -= headerCell.X + headerCell.Width - bounds.X;
 								bounds.X = headerCell.X + headerCell.Width;
@@ -1728,7 +1727,7 @@ namespace Renvaren.Controls.SmartGrid
 					control.Bounds = bounds;
 					if (!control.Visible)
 					{
-						CustomEditEventArgs args = new CustomEditEventArgs(cls, cls.Column.CellEditCustomControl);
+						CustomEditEventArgs args = new CustomEditEventArgs(cell, cell.Column.CellEditCustomControl);
 						OnBeforeCustomEdit(args);
 						if (!args.Cancel)
 						{
@@ -1743,11 +1742,11 @@ namespace Renvaren.Controls.SmartGrid
 					}
 				}
 			}
-			else if (cls.Column.CellEdit == CellEditType.Custom)
+			else if (cell.Column.CellEdit == CellEditType.Custom)
 			{
-				if (cls.Column.CellEditCustomControl != null)
+				if (cell.Column.CellEditCustomControl != null)
 				{
-					cls.Column.CellEditCustomControl.Hide();
+					cell.Column.CellEditCustomControl.Hide();
 				}
 			}
 		}
@@ -1838,7 +1837,7 @@ namespace Renvaren.Controls.SmartGrid
 			int iPrevLastVisibleRowIndex = m_colCells.LastVisibleRowIndex;
 			int iScrollDifV = m_scrollDifV;
 
-			if (m_bCountTopMostRowIndex) CountTopmostRowIndex2();
+			if (m_bCountTopMostRowIndex) CountTopmostRowIndexFromScrollPos();
 
 			bool bToDraw = Validate();
 			int RecountScroll = FastScroll(iScrollDifV, iPrevFirstVisibleRowIndex, iPrevLastVisibleRowIndex);
@@ -1862,7 +1861,7 @@ namespace Renvaren.Controls.SmartGrid
 			return bToDraw;
 		}
 
-		private void CountTopmostRowIndex2()
+		private void CountTopmostRowIndexFromScrollPos()
 		{
 			int nDockedRows = DockedRows;
 			TopmostRowIndex = -1;                           //set to the end, nothing to show
@@ -2014,12 +2013,12 @@ namespace Renvaren.Controls.SmartGrid
 
 			if (Columns.Count > 0 && Rows.Count > 0)
 			{
-				Column cls = Columns[m_activeColumnIndex];
-				if (cls.CellEditCustomControl != null)
+				Column column = Columns[m_activeColumnIndex];
+				if (column.CellEditCustomControl != null)
 				{
-					if (cls.CellEditCustomControl.Visible)
+					if (column.CellEditCustomControl.Visible)
 					{
-						DrawControl(cls.CellEditCustomControl);
+						DrawControl(column.CellEditCustomControl);
 					}
 				}
 			}
@@ -2149,8 +2148,8 @@ namespace Renvaren.Controls.SmartGrid
 		private void OnScrollHorizontal()
 		{
 			int nPos = m_hScrollBar.Value;
-			SetChangeScroll(nPos - s_scrollLastH, 0);
-			s_scrollLastH = nPos;
+			SetChangeScroll(nPos - m_scrollLastH, 0);
+			m_scrollLastH = nPos;
 		}
 
 		/// <summary>The current position of horizontal scroll bar. Set this => scrolling.</summary>
@@ -2206,9 +2205,7 @@ namespace Renvaren.Controls.SmartGrid
 		/// <summary>Sets bounds for vertical scrollbar (don't use this method)</summary>
 		private void ScrollVSetBounds()
 		{
-			int nHeight = 0;
-			Rectangle r = ClientRectangle;
-			nHeight = r.Height;
+			int nHeight = ClientRectangle.Height;
 			if (m_hScrollBar != null && m_hScrollBar.Visible) nHeight -= m_iScrollHeight;
 			m_vScrollBar.Bounds = new Rectangle(ClientRectangle.Width - m_iScrollWidth, 0,
 				m_iScrollWidth, nHeight);
@@ -2445,7 +2442,6 @@ namespace Renvaren.Controls.SmartGrid
 					m_colRows.Add(rw);
 				}
 			}
-			return;
 		}
 
 		internal void OnListChanged(object sender, ListChangedEventArgs args)
