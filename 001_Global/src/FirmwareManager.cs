@@ -432,8 +432,8 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
             {
                 while (pkgReader.BaseStream.Position != endpos)
                 {
-                    int copybytes = 65536;
-                    if (pkgReader.BaseStream.Position + 65536 > endpos)
+                    int copybytes = buffer.Length;
+                    if (pkgReader.BaseStream.Position + buffer.Length > endpos)
                     {
                         copybytes = (int)(endpos - pkgReader.BaseStream.Position);
                     }
@@ -515,8 +515,8 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
             
             while (checkFS.Position != fi.Length)
             {
-                int copybytes = 65536;
-                if ((checkFS.Position + 65536) > fi.Length)
+                int copybytes = buffer.Length;
+                if ((checkFS.Position + buffer.Length) > fi.Length)
                 {
                     copybytes = (int)(fi.Length - checkFS.Position);
                 }

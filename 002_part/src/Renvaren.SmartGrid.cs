@@ -2640,7 +2640,7 @@ namespace Renvaren.Controls.SmartGrid
 							if (reader is XmlTextReader)
 							{
 								ms = new MemoryStream();
-								while ((nbase64read = ((XmlTextReader)reader).ReadBase64(buffer, 0, 1000)) > 0)
+								while ((nbase64read = ((XmlTextReader)reader).ReadBase64(buffer, 0, buffer.Length)) > 0)
 								{
 									ms.Write(buffer, 0, nbase64read);
 								}
