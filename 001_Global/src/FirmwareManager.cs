@@ -262,14 +262,7 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
         public void Remove(string xmlFile)
     {
         // Read the XML file for directory
-        System.Xml.Serialization.XmlSerializer serializer =
-            new System.Xml.Serialization.XmlSerializer(typeof(PackageDescriptor));
-
-        PackageDescriptor installedpackage;
-        using (FileStream fs = new FileStream(xmlFile, FileMode.Open, FileAccess.Read))
-        {
-            installedpackage = (PackageDescriptor)serializer.Deserialize(fs);
-        }
+        PackageDescriptor installedpackage = PackageDescriptor.Create(xmlFile);
 
         reportInfo("Remove all files from previous installation " + installedpackage.m_Name + " Version=" + installedpackage.m_ReleaseVersion+" Date=" + installedpackage.m_ReleaseDate);
 
@@ -298,14 +291,7 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
         public void RemoveChanged(string curXML)
         {
             // Read the install XML file for directory
-            System.Xml.Serialization.XmlSerializer serializer =
-                new System.Xml.Serialization.XmlSerializer(typeof(PackageDescriptor));
-
-            PackageDescriptor installedpackage;
-            using (FileStream fs = new FileStream(curXML, FileMode.Open, FileAccess.Read))
-            {
-                installedpackage = (PackageDescriptor)serializer.Deserialize(fs);
-            }
+            PackageDescriptor installedpackage = PackageDescriptor.Create(curXML);
 
             reportInfo("Checking files for changes");
             foreach (PackageFileEntry pfeInstalled in installedpackage.m_Directory)
@@ -669,14 +655,7 @@ namespace Agilent.CYVOTOR.Explorer.FirmwareInstall
         {
             try 
             {
-                System.Xml.Serialization.XmlSerializer serializer =
-                    new System.Xml.Serialization.XmlSerializer(typeof(PackageDescriptor));
-
-                PackageDescriptor installedpackage;
-                using (FileStream fs = new FileStream(descriptorFile, FileMode.Open, FileAccess.Read))
-                {
-                    installedpackage = (PackageDescriptor)serializer.Deserialize(fs);
-                }
+                PackageDescriptor installedpackage = PackageDescriptor.Create(descriptorFile);
                 vers = installedpackage.m_ReleaseVersion;
                 date = installedpackage.m_ReleaseDate;
                 info = installedpackage.m_ReleaseNotes;
