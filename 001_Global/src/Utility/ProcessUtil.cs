@@ -46,25 +46,17 @@ namespace Agilent.CYVOTOR.Explorer.Utility
                 // Locate the first process in the snapshot
                 if (NativeMethods.Process32First(hSnapShot, ref processInfo) != 0)
                 {
-                    // Cycle through all other processes in the snapshot
-
-                    if (str == processInfo.szExeFile.ToLower())
+                    // Cycle through this and all other processes in the snapshot
+                    do
                     {
-                        System.Diagnostics.Process _process = System.Diagnostics.Process.GetProcessById(processInfo.th32ProcessID);
-                        resultList.Add(_process);
-                    }
-                    {
-                        processInfo.dwSize = System.Runtime.InteropServices.Marshal.SizeOf(processInfo);
-                        while (NativeMethods.Process32Next(hSnapShot, ref processInfo) != 0)
+                        if (str == processInfo.szExeFile.ToLower())
                         {
-                            if (str == processInfo.szExeFile.ToLower())
-                            {
-                                System.Diagnostics.Process _process = System.Diagnostics.Process.GetProcessById(processInfo.th32ProcessID);
-                                resultList.Add(_process);
-                            }
-                            processInfo.dwSize = System.Runtime.InteropServices.Marshal.SizeOf(processInfo);
+                            System.Diagnostics.Process _process = System.Diagnostics.Process.GetProcessById(processInfo.th32ProcessID);
+                            resultList.Add(_process);
                         }
+                        processInfo.dwSize = System.Runtime.InteropServices.Marshal.SizeOf(processInfo);
                     }
+                    while (NativeMethods.Process32Next(hSnapShot, ref processInfo) != 0);
                 }
             }
             finally
