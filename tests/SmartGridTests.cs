@@ -41,9 +41,11 @@ namespace Tests
 				OnClick(EventArgs.Empty);
 			}
 
+			/// <summary>A key pressed in the form: pre-processing may take it as a dialog key first.</summary>
 			public void Key(Keys key)
 			{
-				OnKeyDown(new KeyEventArgs(key));
+				Message message = Message.Create(Handle, 0x100, (IntPtr)(int)key, IntPtr.Zero); // WM_KEYDOWN
+				if (!PreProcessMessage(ref message)) OnKeyDown(new KeyEventArgs(key));
 			}
 
 			/// <summary>Paints the grid as its window would.</summary>

@@ -1321,6 +1321,13 @@ namespace Renvaren.Controls.SmartGrid
 			if (HeaderClickEvent != null) HeaderClickEvent(this, e);
 		}
 
+		/// <summary>Overrides IsInputKey, is protected.</summary>
+		protected override bool IsInputKey(Keys keyData)
+		{
+			if (KeyNavigation && (keyData == Keys.Up || keyData == Keys.Down || keyData == Keys.Left || keyData == Keys.Right)) return true;
+			return base.IsInputKey(keyData);
+		}
+
 		/// <summary>Overrides OnKeyDown, is protected.</summary>
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
